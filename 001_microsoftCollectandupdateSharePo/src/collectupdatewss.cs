@@ -539,7 +539,7 @@ namespace microsoft.CollectandupdateSharePointData
 								bool hasUniquePerm = objWeb.HasUniqueRoleAssignments;
 								Guid id4 = objWeb.ID;
 								bool isADAccountCreationMode = objWeb.IsADAccountCreationMode;
-								bool isADMailEnabled = objWeb.IsADAccountCreationMode;
+								bool isADMailEnabled = objWeb.IsADEmailEnabled;
 								bool isRootWeb = objWeb.IsRootWeb;
 								// Language is unsigned here and stored in an Int32 column. Locale
 								// ids fall well inside that range.
