@@ -133,11 +133,11 @@ namespace ServicePointerUpgradeUtility
             Program.WriteLogEntry("Entering Process Service Types");
 
             //Process each <ServiceTypeCollection> node
-            XmlNodeList serviceTypeNodes = customerNode.SelectNodes("//ServiceTypeCollection");
+            XmlNodeList serviceTypeNodes = customerNode.SelectNodes(".//ServiceTypeCollection");
             foreach (XmlNode serviceTypeNode in serviceTypeNodes)
             {
                 //Only delete and recreate existing objects in the new service types that have existing service instances
-                if (serviceTypeNode.SelectSingleNode("//ServiceInstance") != null)
+                if (serviceTypeNode.SelectSingleNode(".//ServiceInstance") != null)
                 {
                     string customerDN = customerNode.SelectSingleNode("Dn").InnerText;
                     string serviceDN = serviceTypeNode.SelectSingleNode("Dn").InnerText;
