@@ -12,6 +12,7 @@ namespace microsoft.CollectandupdateSharePointData
             Log.Source = "Collect Windows SharePoint Services";
             // Category is always 0; WriteEntry rejects an event id outside 0 to 65535.
             Log.WriteEntry(strDescription, typSeverity, iEventId, (Int16)0);
+            Log.Dispose();
         }
     }
 }

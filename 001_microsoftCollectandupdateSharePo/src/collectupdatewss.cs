@@ -48,15 +48,15 @@ namespace microsoft.CollectandupdateSharePointData
 						continue;
 					case "-d":
 					case "-D":
-						// The value is taken from the next argument, so "-d" or "-s" must be
-						// followed by one.
+						// The value is taken from the next argument. A flag given last is left
+						// empty, so the usage below is printed.
 						x++;
-						databaseName = args [x];
+						databaseName = x < args.Length ? args [x] : "";
 						continue;
 					case "-s":
 					case "-S":
 						x++;
-						server = args [x];
+						server = x < args.Length ? args [x] : "";
 						continue;
 					}
 			}
@@ -712,7 +712,10 @@ namespace microsoft.CollectandupdateSharePointData
 
 									dtWSSWebUserMulti.Rows.Add(objRow10);
 								}
+								// Each web and site that the walk opens is released once read.
+								objWeb.Dispose();
 							}
+							objSPSite.Dispose();
 						}
 					}
 				}
@@ -722,9 +725,9 @@ namespace microsoft.CollectandupdateSharePointData
 			Console.WriteLine("{0} - Writing Collect Windows SharePoint Services XML...", DateTime.Now.ToString());
 			// The snapshot name is the start folder plus a local timestamp in yyyyMMddHHmmss form,
 			// each part zero-padded. For example, year 2000, month 3, day 4, 05:06:07 gives
-			// "20000304050607". Each part reads the clock separately, and two runs in the same
-			// second produce the same name.
-			string XmlFilename = System.Windows.Forms.Application.StartupPath + "\\" + System.DateTime.Now.Year.ToString() + System.DateTime.Now.Month.ToString("00") + System.DateTime.Now.Day.ToString("00") + System.DateTime.Now.Hour.ToString("00") + System.DateTime.Now.Minute.ToString("00") + System.DateTime.Now.Second.ToString("00");
+			// "20000304050607". The clock is read once, and two runs in the same second produce
+			// the same name.
+			string XmlFilename = System.Windows.Forms.Application.StartupPath + "\\" + System.DateTime.Now.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
 			try
 			{
 				// WriteXml replaces any existing file with the same name.
@@ -732,9 +735,9 @@ namespace microsoft.CollectandupdateSharePointData
 			}
 			catch( Exception excep )
 			{
-				// A write failure is only logged. The run goes on to load whatever snapshot files
-				// already sit in the folder.
+				// A write failure ends the run with exit code 1, before the success events.
 				objPostEvents.SendEvent("Unable to create WindowsSharePointServicesGlobal XML file.\n" + excep.Message, EventLogEntryType.Error, 50002);
+				System.Environment.Exit(1);
 			}
 				
 			objPostEvents.SendEvent("Windows SharePoint Services XML file created", EventLogEntryType.Information, 10002);
@@ -824,7 +827,8 @@ namespace microsoft.CollectandupdateSharePointData
 					}
 									
 					// Windows authentication with the process's own account, built from the -d and
-					// -s values. A new connection is opened for each snapshot file.
+					// -s values. A new connection is opened for each snapshot file, and closed once
+					// it is loaded.
 					string dbConn = "Initial Catalog=" + databaseName + ";Data Source=" + server + ";Integrated Security=SSPI;";
 					// Update database
 					try
@@ -1165,6 +1169,7 @@ namespace microsoft.CollectandupdateSharePointData
 							sqlCmd.Parameters.Add("@totalLength", System.Data.SqlDbType.BigInt).Value = drWebFileReturnMulti["TotalLength"].ToString()=="" ? System.DBNull.Value : drWebFileReturnMulti["TotalLength"];
 							sqlCmd.ExecuteNonQuery();
 						}
+						conn.Close();
 
 					}
 					catch (Exception Exp) 

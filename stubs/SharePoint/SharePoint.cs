@@ -188,10 +188,15 @@ namespace Microsoft.SharePoint.Administration
 
 namespace Microsoft.SharePoint
 {
-	public class SPSite
+	public class SPSite : IDisposable
 	{
 		private readonly XmlElement x;
 		internal SPSite(XmlElement x) { this.x = x; }
+
+		/// <summary>
+		/// Holds nothing outside the farm file, so there is nothing to release.
+		/// </summary>
+		public void Dispose() { }
 
 		public class UsageInfo
 		{
@@ -228,10 +233,15 @@ namespace Microsoft.SharePoint
 		public bool WriteLocked { get { return Farm.Bool(x); } }
 	}
 
-	public class SPWeb
+	public class SPWeb : IDisposable
 	{
 		private readonly XmlElement x;
 		internal SPWeb(XmlElement x) { this.x = x; }
+
+		/// <summary>
+		/// Holds nothing outside the farm file, so there is nothing to release.
+		/// </summary>
+		public void Dispose() { }
 
 		public SPFolder RootFolder { get { return Farm.One(x, e => new SPFolder(e)); } }
 		public List<SPUser> AllUsers { get { return Farm.All(x, e => new SPUser(e)); } }

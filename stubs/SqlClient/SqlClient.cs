@@ -42,6 +42,16 @@ namespace System.Data.SqlClient
 			Session = new SqliteConnection("Data Source=" + Path.Combine(folder, catalog + ".db") + ";BinaryGUID=False");
 			Session.Open();
 		}
+
+		/// <summary>
+		/// Ends the session, and with it its settings.
+		/// </summary>
+		public void Close()
+		{
+			Session.Dispose();
+			Session = null;
+			NoCount = false;
+		}
 	}
 
 	public class SqlCommand
