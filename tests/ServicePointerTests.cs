@@ -31,14 +31,18 @@ public class ServicePointerTests
             .Select(entry => entry.Trim().Split('\n'))
             .ToDictionary(lines => lines[0].Substring(4), lines => lines[1..], StringComparer.OrdinalIgnoreCase);
 
-    [Fact]
-    public void GetWritesEveryCustomersServicePointersToTheFileAndLogs()
+    [Theory]
+    [InlineData("map.xml")]
+    [InlineData(@"C:\map.xml")]
+    public void GetWritesEveryCustomersServicePointersToTheFileAndLogs(string file)
     {
         using ProgramRun run = Directory();
-        Utility(run, "/g", "map.xml", "/l");
+        // Under Mono, a drive letter is a folder of the working directory.
+        System.IO.Directory.CreateDirectory(Path.Combine(run.App, "C:"));
+        Utility(run, "/g", file, "/l");
 
         XmlDocument map = new();
-        map.Load(Path.Combine(run.App, "map.xml"));
+        map.Load(Path.Combine(run.App, file.Replace('\\', '/')));
         XmlNodeList customers = map.SelectNodes("/Hosting/Resellers/Reseller/Customers/Customer");
         Assert.Equal(new[] { "OU=Customer1" + Customers, "OU=Customer2" + Customers },
             customers.Cast<XmlNode>().Select(c => c["Dn"].InnerText));
@@ -47,6 +51,8 @@ public class ServicePointerTests
         XmlNode site = customers[0].SelectSingleNode("ServiceTypes/ServiceTypeCollection/ServiceInstances/ServiceInstance");
         Assert.Equal("IIS://web01/W3SVC/7",
             site.SelectSingleNode("Properties/ServiceProperty[PropertyName='displayName']/PropertyValue").InnerText);
+        Assert.Equal(new[] { "top", "serviceConnectionPoint" },
+            site.SelectNodes("Properties/ServiceProperty[PropertyName='objectClass']/PropertyValue").Cast<XmlNode>().Select(v => v.InnerText));
         Assert.Equal("contosoweb",
             site.SelectSingleNode("InstanceChildren/ServiceInstanceChild/Properties/ServiceProperty[PropertyName='cn']/PropertyValue").InnerText);
         Assert.Contains("Processing Customer: Customer2", File.ReadAllText(Path.Combine(run.App, "upgrade_get.log")));

@@ -27,8 +27,9 @@ namespace ServicePointerUpgradeUtility
             foreach (string Txt in Args)
             {
                 // The limit of 3 keeps any later ":" or "=" inside the value, so "/g:C:\map.xml"
-                // keeps "C:\map.xml" whole.
-                Parts = Spliter.Split(Txt, 3);
+                // keeps "C:\map.xml" whole. A token without a leading "-" or "/" is a value and is
+                // not split, so "C:\map.xml" in "/g C:\map.xml" stays whole too.
+                Parts = Txt.StartsWith("-") || Txt.StartsWith("/") ? Spliter.Split(Txt, 3) : new string[] { Txt };
 
                 switch (Parts.Length)
                 {

@@ -156,7 +156,8 @@ namespace ServicePointerUpgradeUtility
                 DirectoryEntry services = new DirectoryEntry(dn);
 
                 // Binding is lazy, so a missing container throws on the first property read. The
-                // customer is still added, with null ServiceTypes.
+                // customer is still added, with null ServiceTypes. An error after that, while the
+                // services are walked, is not taken for a missing container and ends the run.
                 try
                 {
                     if (services.Name.Equals("CN=Services"))
@@ -170,7 +171,7 @@ namespace ServicePointerUpgradeUtility
                         }
                     }
                 }
-                catch (DirectoryServicesCOMException)
+                catch (DirectoryServicesCOMException) when (customerMap.ServiceTypes == null)
                 {
                     WriteLogEntry("No services container");
                 }
@@ -212,14 +213,14 @@ namespace ServicePointerUpgradeUtility
             // are left out of the file.
             foreach (string attribute in instance.Properties.PropertyNames)
             {
-                // Value holds a single value, or an array when the attribute has many, so
-                // multi-valued attributes are written as the array's type name.
-                if (!instance.Properties[attribute].Value.ToString().Equals("System.__ComObject"))
-                {
-                    si.Properties.Add(new ServiceProperty(attribute, instance.Properties[attribute].Value.ToString()));
-                    WriteLogEntry("Adding a Property: " + attribute);
-                    WriteLogEntry("Property Value is: " + instance.Properties[attribute].Value.ToString());
-                }
+                // A multi-valued attribute gives one property for each of its values.
+                foreach (object value in instance.Properties[attribute])
+                    if (!value.ToString().Equals("System.__ComObject"))
+                    {
+                        si.Properties.Add(new ServiceProperty(attribute, value.ToString()));
+                        WriteLogEntry("Adding a Property: " + attribute);
+                        WriteLogEntry("Property Value is: " + value.ToString());
+                    }
             }
 
             foreach (DirectoryEntry child in instance.Children)
@@ -247,10 +248,11 @@ namespace ServicePointerUpgradeUtility
 
             foreach (string prop in child.Properties.PropertyNames)
             {
-                if (!child.Properties[prop].Value.ToString().Equals("System.__ComObject"))
-                {
-                    instChild.Properties.Add(new ServiceProperty(prop, child.Properties[prop].Value.ToString()));
-                }
+                foreach (object value in child.Properties[prop])
+                    if (!value.ToString().Equals("System.__ComObject"))
+                    {
+                        instChild.Properties.Add(new ServiceProperty(prop, value.ToString()));
+                    }
             }
 
             serviceInstance.InstanceChildren.Add(instChild);
@@ -313,11 +315,12 @@ namespace ServicePointerUpgradeUtility
             {
                 string dn = string.Format("LDAP://<WKGUID=EA755D448CE64157A20E82B7CCBE14B0,{0}>", (ou.Properties["distinguishedName"][0].ToString()));
 
-                DirectoryEntry tags = new DirectoryEntry(dn);
-
-                if (tags.Properties["cn"].Value.ToString().Equals(ouType))
+                using (DirectoryEntry tags = new DirectoryEntry(dn))
                 {
-                    isProper = true;
+                    if (tags.Properties["cn"].Value.ToString().Equals(ouType))
+                    {
+                        isProper = true;
+                    }
                 }
             }
             catch (DirectoryServicesCOMException)

@@ -7,8 +7,8 @@ namespace ServicePointerUpgradeUtility
     {
         #region Private Fields
         /// <summary>
-        /// Both fields are plain strings; multi-valued and typed attributes are reduced to their
-        /// ToString text.
+        /// Both fields are plain strings; typed attributes are reduced to their ToString text, and
+        /// each value of a multi-valued attribute is a property of its own.
         /// </summary>
         private string propertyName;
         private string propertyValue;

@@ -186,6 +186,9 @@ namespace ServicePointerUpgradeUtility
                     // Renaming after the delete keeps the original CN free again, so the new
                     // container can take the service type's own name.
                     newObject.Rename("CN=" + serviceTypeName);
+                    directoryEntryExisting.Dispose();
+                    newObject.Dispose();
+                    directoryEntryOld.Dispose();
                 }
             }
 
@@ -343,6 +346,8 @@ namespace ServicePointerUpgradeUtility
 
                 // The second commit writes the attributes set by the loaders.
                 newObject.CommitChanges();
+                newObject.Dispose();
+                directoryEntry.Dispose();
             }
 
             Program.WriteLogEntry("Leaving ProcessServiceInstances");
@@ -442,12 +447,14 @@ namespace ServicePointerUpgradeUtility
             // cn, and reading Value.ToString() on a missing property throws.
             try
             {
-                return new DirectoryEntry("LDAP://" + preferredDC + "/" + serviceTypePath).Properties["cn"].Value.ToString();
+                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + preferredDC + "/" + serviceTypePath))
+                    return entry.Properties["cn"].Value.ToString();
 
             }
             catch
             {
-                return new DirectoryEntry("LDAP://" + preferredDC + "/" + serviceTypePath).Properties["ou"].Value.ToString();
+                using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + preferredDC + "/" + serviceTypePath))
+                    return entry.Properties["ou"].Value.ToString();
 
             }
         }

@@ -132,10 +132,11 @@ namespace System.DirectoryServices
 		}
 	}
 
-	public class DirectoryEntry
+	public class DirectoryEntry : IDisposable
 	{
 		private readonly string path;
 		private Entry entry;
+		private bool disposed;
 
 		public DirectoryEntry(string path)
 		{
@@ -151,6 +152,8 @@ namespace System.DirectoryServices
 		{
 			get
 			{
+				if (disposed)
+					throw new ObjectDisposedException(GetType().Name);
 				if (entry == null)
 					entry = Ldif.Bind(path);
 				return entry;
@@ -189,6 +192,14 @@ namespace System.DirectoryServices
 			string[] rdn = newName.Split(new[] { '=' }, 2);
 			Bound.Attributes[rdn[0]] = new List<string> { rdn[1] };
 			Ldif.Save();
+		}
+
+		/// <summary>
+		/// Releases the binding; the object can't be used after this.
+		/// </summary>
+		public void Dispose()
+		{
+			disposed = true;
 		}
 	}
 
@@ -241,7 +252,7 @@ namespace System.DirectoryServices
 		}
 	}
 
-	public class PropertyValueCollection
+	public class PropertyValueCollection : IEnumerable
 	{
 		private readonly Entry entry;
 		private readonly string name;
@@ -271,6 +282,11 @@ namespace System.DirectoryServices
 				return values.Count == 1 ? values[0] : (object)values.ToArray<object>();
 			}
 			set { entry.Attributes[name] = new List<string> { value.ToString() }; }
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return entry.Values(name).GetEnumerator();
 		}
 	}
 
