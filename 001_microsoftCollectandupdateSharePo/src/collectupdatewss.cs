@@ -294,7 +294,7 @@ namespace microsoft.CollectandupdateSharePointData
 			
 			// Using the STS Object Model, read from the WSS database
 			SPGlobalAdmin wssGlobal = new SPGlobalAdmin();
-			SPGlobalConfig sPGlobalConfig = wssGlobal.Config;
+			SPGlobalConfig spGlobalConfig = wssGlobal.Config;
 			SPUsageSettings spUsageSettings = wssGlobal.UsageSettings;
 			
 			{						
@@ -308,7 +308,7 @@ namespace microsoft.CollectandupdateSharePointData
 				string mailReplyToAddress = wssGlobal.MailReplyToAddress;
 				string outboundSmtpServer = wssGlobal.OutboundSmtpServer;
 				string version = wssGlobal.Version.ToString();
-				string adminGroup = sPGlobalConfig.AdminGroup;
+				string adminGroup = spGlobalConfig.AdminGroup;
 				
 				string logFilesDirectory = spUsageSettings.LogFilesDirectory;
 				bool loggingEnabled = spUsageSettings.LoggingEnabled;
@@ -342,7 +342,7 @@ namespace microsoft.CollectandupdateSharePointData
 				dtGlobalMulti.Rows.Add(objRow);
 
 				// Collect Data for WebServers
-				foreach (SPWebServer objWebServer in sPGlobalConfig.WebServers)
+				foreach (SPWebServer objWebServer in spGlobalConfig.WebServers)
 				{
 					string address = objWebServer.Address;
 					int adminPort = objWebServer.AdminPort;
@@ -375,15 +375,15 @@ namespace microsoft.CollectandupdateSharePointData
 					{
 						string description = objVirtualServer.Description;
 						string hostName = objVirtualServer.HostName;
-						int iISInstanceId = objVirtualServer.IISInstanceId;
-						int mailCodePage2 = objVirtualServer.MailCodePage;
-						string mailFromAddress2 = objVirtualServer.MailFromAddress;
-						string mailReplyToAddress2 = objVirtualServer.MailReplyToAddress;
+						int iisInstanceId = objVirtualServer.IISInstanceId;
+						int virtualServerMailCodePage = objVirtualServer.MailCodePage;
+						string virtualServerMailFromAddress = objVirtualServer.MailFromAddress;
+						string virtualServerMailReplyToAddress = objVirtualServer.MailReplyToAddress;
 						string outboundSMTPServer = objVirtualServer.OutboundSmtpServer;
 						int port = objVirtualServer.Port;
 						bool presenceEnabled = objVirtualServer.PresenceEnabled;
 						string url = objVirtualServer.Url.ToString();
-						string version2 = objVirtualServer.Version.ToString();
+						string virtualServerVersion = objVirtualServer.Version.ToString();
 						Guid virtualServerId = objVirtualServer.VirtualServerId;
 						SPVirtualServerConfig spVirtualServerConfig = objVirtualServer.Config;
 						bool eventHandersEnabled = spVirtualServerConfig.EventHandlersEnabled;
@@ -395,16 +395,16 @@ namespace microsoft.CollectandupdateSharePointData
 						objRow3["DeployServer"] = deployServer;
 						objRow3["Description"] = description;
 						objRow3["HostName"] = hostName;
-						objRow3["IISInstanceId"] = iISInstanceId;
-						objRow3["MailCodePage"] = mailCodePage2;
-						objRow3["MailFromAddress"] = mailFromAddress2;
-						objRow3["MailReplyToAddress"] = mailReplyToAddress2;
+						objRow3["IISInstanceId"] = iisInstanceId;
+						objRow3["MailCodePage"] = virtualServerMailCodePage;
+						objRow3["MailFromAddress"] = virtualServerMailFromAddress;
+						objRow3["MailReplyToAddress"] = virtualServerMailReplyToAddress;
 						objRow3["OutboundSMTPServer"] = outboundSMTPServer;
 						objRow3["Port"] = port;
 						objRow3["PresenceEnabled"] = presenceEnabled;
 						objRow3["State"] = state;
 						objRow3["Url"] = url.ToString();
-						objRow3["Version"] = version2.ToString();
+						objRow3["Version"] = virtualServerVersion.ToString();
 						objRow3["VirtualServerId"] = virtualServerId;
 					
 						objRow3["EventHandersEnabled"] = eventHandersEnabled;
@@ -419,10 +419,10 @@ namespace microsoft.CollectandupdateSharePointData
 						foreach (SPContentDatabase objContentDatabase in objVirtualServer.ContentDatabases)
 						{
 							int currentSiteCount = objContentDatabase.CurrentSiteCount;
-							Guid id2 = objContentDatabase.Id;
+							Guid contentDatabaseId = objContentDatabase.Id;
 							int maximumSiteCount = objContentDatabase.MaximumSiteCount;
-							string name2 = objContentDatabase.Name;
-							string server2 = objContentDatabase.Server;
+							string contentDatabaseName = objContentDatabase.Name;
+							string contentDatabaseServer = objContentDatabase.Server;
 							string status = objContentDatabase.Status.ToString();
 							int warningSiteCount = objContentDatabase.WarningSiteCount;
 
@@ -430,10 +430,10 @@ namespace microsoft.CollectandupdateSharePointData
 							objRow7["DeployServer"] = deployServer;
 							objRow7["VirtualServerID"] = virtualServerId;
 							objRow7["CurrentSiteCount"] = currentSiteCount;
-							objRow7["ID"] = id2;
+							objRow7["ID"] = contentDatabaseId;
 							objRow7["MaximumSiteCount"] = maximumSiteCount;
-							objRow7["Name"] = name2;
-							objRow7["Server"] = server2;
+							objRow7["Name"] = contentDatabaseName;
+							objRow7["Server"] = contentDatabaseServer;
 							objRow7["Status"] = status;
 							objRow7["WarningSiteCount"] = warningSiteCount;
 
@@ -448,19 +448,19 @@ namespace microsoft.CollectandupdateSharePointData
 							DateTime certificationDate = objSPSite.CertificationDate;
 							short deadWebNotificationCount = objSPSite.DeadWebNotificationCount;
 							string hostname = objSPSite.HostName;
-							Guid id3 = objSPSite.ID;
-							bool iISAllowsAnonymous = objSPSite.IISAllowsAnonymous;
+							Guid siteId = objSPSite.ID;
+							bool iisAllowsAnonymous = objSPSite.IISAllowsAnonymous;
 							DateTime lastContentModifiedDate = objSPSite.LastContentModifiedDate;
 							DateTime lastSecurityModifiedDate = objSPSite.LastSecurityModifiedDate;
 							string lockIssue = objSPSite.LockIssue;
-							int port2 = objSPSite.Port;
+							int sitePort = objSPSite.Port;
 							string portalName = objSPSite.PortalName;
 							string portalUrl = objSPSite.PortalUrl;
 							string protocol = objSPSite.Protocol;
 							bool readLocked = objSPSite.ReadLocked;
 
 							string serverRelativeUrl = objSPSite.ServerRelativeUrl;
-							string url2 = objSPSite.Url;
+							string siteUrl = objSPSite.Url;
 							bool warningNotificationSent = objSPSite.WarningNotificationSent;
 							bool writeLocked = objSPSite.WriteLocked;
 							
@@ -490,18 +490,18 @@ namespace microsoft.CollectandupdateSharePointData
 							objRow4["CertificationDate"] = certificationDate;
 							objRow4["DeadWebNotificationCount"] = deadWebNotificationCount;
 							objRow4["Hostname"] = hostname;
-							objRow4["ID"] = id3;
-							objRow4["IISAllowsAnonymous"] = iISAllowsAnonymous;
+							objRow4["ID"] = siteId;
+							objRow4["IISAllowsAnonymous"] = iisAllowsAnonymous;
 							objRow4["LastContentModifiedDate"] = lastContentModifiedDate;
 							objRow4["LastSecurityModifiedDate"] = lastSecurityModifiedDate;
 							objRow4["LockIssue"] = lockIssue;
-							objRow4["Port"] = port2;
+							objRow4["Port"] = sitePort;
 							objRow4["PortalName"] = portalName;
 							objRow4["PortalUrl"] = portalUrl;
 							objRow4["Protocol"] = protocol;
 							objRow4["ReadLocked"] = readLocked;
 							objRow4["ServerRelativeUrl"] = serverRelativeUrl;
-							objRow4["Url"] = url2;
+							objRow4["Url"] = siteUrl;
 
 							objRow4["Bandwidth"] = bandwidth;
 							objRow4["DiscussionStorage"] = discussionStorage;
@@ -537,7 +537,7 @@ namespace microsoft.CollectandupdateSharePointData
 								string externalSecurityProviderSetting = objWeb.ExternalSecurityProviderSetting;
 								bool hasExternalSecurityProvider = objWeb.HasExternalSecurityProvider;
 								bool hasUniquePerm = objWeb.HasUniqueRoleAssignments;
-								Guid id4 = objWeb.ID;
+								Guid webId = objWeb.ID;
 								bool isADAccountCreationMode = objWeb.IsADAccountCreationMode;
 								bool isADMailEnabled = objWeb.IsADEmailEnabled;
 								bool isRootWeb = objWeb.IsRootWeb;
@@ -555,12 +555,12 @@ namespace microsoft.CollectandupdateSharePointData
 								string theme = objWeb.Theme;
 								string themeCssUrl = objWeb.ThemeCssUrl;
 								string title = objWeb.Title;
-								string url3 = objWeb.Url;
+								string webUrl = objWeb.Url;
 								string webTemplate = objWeb.WebTemplate;
 								int webTemplateId = objWeb.WebTemplateId;
 							
 								DataRow objRow5 = dtWSSWebMulti.NewRow();
-								objRow5["SiteID"] = id3;
+								objRow5["SiteID"] = siteId;
 								objRow5["AllowAnonymousAccess"] = allowAnonymousAccess;
 								objRow5["AllowUnsafeUpdates"] = allowUnsafeUpdates;
 								objRow5["AlternateHeader"] = alternateHeader;
@@ -574,7 +574,7 @@ namespace microsoft.CollectandupdateSharePointData
 								objRow5["ExternalSecurityProviderSetting"] = externalSecurityProviderSetting;
 								objRow5["HasExternalSecurityProvider"] = hasExternalSecurityProvider;
 								objRow5["HasUniquePerm"] = hasUniquePerm;
-								objRow5["ID"] = id4;
+								objRow5["ID"] = webId;
 								objRow5["IsADAccountCreationMode"] = isADAccountCreationMode;
 								objRow5["IsADMailEnabled"] = isADMailEnabled;
 								objRow5["IsRootWeb"] = isRootWeb;
@@ -590,7 +590,7 @@ namespace microsoft.CollectandupdateSharePointData
 								objRow5["Theme"] = theme;
 								objRow5["ThemeCssUrl"] = themeCssUrl;
 								objRow5["Title"] = title;
-								objRow5["Url"] = url3;
+								objRow5["Url"] = webUrl;
 								objRow5["WebTemplate"] = webTemplate;
 								objRow5["WebTemplateId"] = webTemplateId;
 							
@@ -618,7 +618,7 @@ namespace microsoft.CollectandupdateSharePointData
 									// A folder's row is added before the rows for its files, and
 									// the root folder is recorded like any other folder.
 									DataRow objRow12 = dtWSSFolderMulti.NewRow();
-									objRow12["WebId"] = id4;
+									objRow12["WebId"] = webId;
 									objRow12["Name"] = fname;
 									objRow12["ServerRelativeUrl"] = fserverRelativeUrl;
 									objRow12["Url"] = furl;
@@ -639,7 +639,7 @@ namespace microsoft.CollectandupdateSharePointData
 										string fURL = objFile.Url;
 
 										DataRow objRow11 = dtWSSFileMulti.NewRow();
-										objRow11["WebId"] = id4;
+										objRow11["WebId"] = webId;
 										objRow11["Generator"] = fgenerator;
 										objRow11["InDocumentLibrary"] = fInDocumentLibrary;
 										objRow11["Length"] = flength;
@@ -674,7 +674,7 @@ namespace microsoft.CollectandupdateSharePointData
 									string sid = allUsers.Sid;
 									
 									DataRow objRow9 = dtWSSWebAllUserMulti.NewRow();
-									objRow9["WebId"] =id4;
+									objRow9["WebId"] =webId;
 									objRow9["Email"] = email;
 									objRow9["Id"] = id;
 									objRow9["IsDomainGroup"] = isDomainGroup;
@@ -700,7 +700,7 @@ namespace microsoft.CollectandupdateSharePointData
 									string sid = users.Sid;
 
 									DataRow objRow10 = dtWSSWebUserMulti.NewRow();
-									objRow10["WebId"] = id4;
+									objRow10["WebId"] = webId;
 									objRow10["Email"] = email;
 									objRow10["Id"] = id;
 									objRow10["IsDomainGroup"] = isDomainGroup;
