@@ -403,12 +403,12 @@ namespace microsoft.CollectandupdateSharePointData
 						objRow3["Port"] = port;
 						objRow3["PresenceEnabled"] = presenceEnabled;
 						objRow3["State"] = state;
-						objRow3["Url"] = url.ToString();
-						objRow3["Version"] = virtualServerVersion.ToString();
+						objRow3["Url"] = url;
+						objRow3["Version"] = virtualServerVersion;
 						objRow3["VirtualServerId"] = virtualServerId;
 					
 						objRow3["EventHandersEnabled"] = eventHandersEnabled;
-						objRow3["PublicFolderUrl"] = jobEmailInsert.ToString();
+						objRow3["PublicFolderUrl"] = jobEmailInsert;
 						objRow3["SelfServiceSiteCreationenabled"] = selfServiceSiteCreationenabled;
 						objRow3["SelfServiceSiteCreationRequireContact"] = selfServiceSiteCreationRequireContact;
 						
@@ -808,7 +808,6 @@ namespace microsoft.CollectandupdateSharePointData
 					// The file is moved into the archive before its rows are sent. If the load
 					// then fails, the file is already out of the start folder and is not picked up
 					// again.
-					string sourceFile = xmlfile.ToString();
 					// GetFiles returns full paths that begin with the start folder, so dropping
 					// that prefix and its separator leaves the bare name. For example, "C:\App"
 					// has length 6, so lenPath is 7, and "C:\App\X_WindowsSharePointServices.xml"
@@ -818,11 +817,11 @@ namespace microsoft.CollectandupdateSharePointData
 					string destFile = xmlPath + "\\" + xmlfile.Substring(lenPath,lenFile);
 					// Move keeps the file's last-write time, so the archive's age check below
 					// measures from when the snapshot was written.
-					try {System.IO.File.Move(sourceFile, destFile);}
+					try {System.IO.File.Move(xmlfile, destFile);}
 					catch (Exception e) 
 					{
-						objPostEvents.SendEvent("Error moving file to Processing directory. Filename: " + xmlfile.ToString() + "\n" + e.Message, EventLogEntryType.Error, 50003);
-						Console.WriteLine("Error moving file to Processing directory. Filename: " + xmlfile.ToString() + "\n" + e.Message);
+						objPostEvents.SendEvent("Error moving file to Processing directory. Filename: " + xmlfile + "\n" + e.Message, EventLogEntryType.Error, 50003);
+						Console.WriteLine("Error moving file to Processing directory. Filename: " + xmlfile + "\n" + e.Message);
 						System.Environment.Exit(1); 
 					}
 									
@@ -859,7 +858,7 @@ namespace microsoft.CollectandupdateSharePointData
 						// hierarchy: farm, web servers, virtual servers, content databases, sites,
 						// webs, users, folders and then files. Each parent table goes before its
 						// children.
-						foreach (DataRow drGlobalReturnMulti in ((System.Data.DataSet) ds).Tables["WssGlobal"].Rows)
+						foreach (DataRow drGlobalReturnMulti in ds.Tables["WssGlobal"].Rows)
 						{
 							
 							// The command object is reused for every row, so its parameters are
@@ -900,7 +899,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssWebServer", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drWSSWebServerReturnMulti in ((System.Data.DataSet) ds).Tables["WssWebServer"].Rows)
+						foreach (DataRow drWSSWebServerReturnMulti in ds.Tables["WssWebServer"].Rows)
 						{
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@deployServer", System.Data.SqlDbType.NVarChar,128).Value = drWSSWebServerReturnMulti["DeployServer"];
@@ -923,7 +922,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssVirtualServer", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drVirtualServerReturnMulti in ((System.Data.DataSet) ds).Tables["WssVirtualServer"].Rows)
+						foreach (DataRow drVirtualServerReturnMulti in ds.Tables["WssVirtualServer"].Rows)
 						{
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@deployServer", System.Data.SqlDbType.NVarChar,128).Value = drVirtualServerReturnMulti["DeployServer"];
@@ -963,7 +962,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssContentDatabase", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drcontentDatabaseReturnMulti in ((System.Data.DataSet) ds).Tables["WssContentDatabase"].Rows)
+						foreach (DataRow drcontentDatabaseReturnMulti in ds.Tables["WssContentDatabase"].Rows)
 						{
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@deployServer", System.Data.SqlDbType.NVarChar,128).Value = drcontentDatabaseReturnMulti["DeployServer"];
@@ -986,7 +985,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssSite", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drSPSiteReturnMulti in ((System.Data.DataSet) ds).Tables["WssSite"].Rows)
+						foreach (DataRow drSPSiteReturnMulti in ds.Tables["WssSite"].Rows)
 						{
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@virtualServerId", System.Data.SqlDbType.UniqueIdentifier).Value = drSPSiteReturnMulti["VirtualServerId"];
@@ -1031,7 +1030,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssWeb", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drWSSWebReturnMulti in ((System.Data.DataSet) ds).Tables["WssWeb"].Rows)
+						foreach (DataRow drWSSWebReturnMulti in ds.Tables["WssWeb"].Rows)
 						{	
 							sqlCmd.Parameters.Clear();
 							// "SiteId" and "Id" resolve to the "SiteID" and "ID" columns through
@@ -1087,7 +1086,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssWebAllUser", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drWebAllUserReturnMulti in ((System.Data.DataSet) ds).Tables["WssWebAllUser"].Rows)
+						foreach (DataRow drWebAllUserReturnMulti in ds.Tables["WssWebAllUser"].Rows)
 						{	
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@webId", System.Data.SqlDbType.UniqueIdentifier).Value = drWebAllUserReturnMulti["WebId"];
@@ -1109,7 +1108,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssWebUser", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drWebUserReturnMulti in ((System.Data.DataSet) ds).Tables["WssWebUser"].Rows)
+						foreach (DataRow drWebUserReturnMulti in ds.Tables["WssWebUser"].Rows)
 						{	
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@webId", System.Data.SqlDbType.UniqueIdentifier).Value = drWebUserReturnMulti["WebId"];
@@ -1131,7 +1130,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssFolder", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 
-						foreach (DataRow drWebFolderReturnMulti in ((System.Data.DataSet) ds).Tables["WssFolder"].Rows)
+						foreach (DataRow drWebFolderReturnMulti in ds.Tables["WssFolder"].Rows)
 						{	
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@webId", System.Data.SqlDbType.UniqueIdentifier).Value = drWebFolderReturnMulti["WebId"];
@@ -1152,7 +1151,7 @@ namespace microsoft.CollectandupdateSharePointData
 						sqlCmd = new SqlCommand(databaseName + ".dbo.spWssFile", conn);
 						sqlCmd.CommandType = CommandType.StoredProcedure;
 						
-						foreach (DataRow drWebFileReturnMulti in ((System.Data.DataSet) ds).Tables["WssFile"].Rows)
+						foreach (DataRow drWebFileReturnMulti in ds.Tables["WssFile"].Rows)
 						{	
 							sqlCmd.Parameters.Clear();
 							sqlCmd.Parameters.Add("@webId", System.Data.SqlDbType.UniqueIdentifier).Value = drWebFileReturnMulti["WebId"];
@@ -1174,8 +1173,8 @@ namespace microsoft.CollectandupdateSharePointData
 					}
 					catch (Exception Exp) 
 					{
-						Console.WriteLine("Error updating database:\n" + Exp.Message.ToString());
-						objPostEvents.SendEvent("Error updating database:\n" + Exp.Message.ToString(), EventLogEntryType.Error, 50005);
+						Console.WriteLine("Error updating database:\n" + Exp.Message);
+						objPostEvents.SendEvent("Error updating database:\n" + Exp.Message, EventLogEntryType.Error, 50005);
 						System.Environment.Exit(1); 
 					}
 					
