@@ -87,8 +87,8 @@ namespace ServicePointerUpgradeUtility
         {
             DirectoryEntry root = new DirectoryEntry("LDAP://rootDSE");
             // Binds to the domain naming context, where the hosting OU is looked up.
-            string schema = root.Properties["defaultNamingContext"][0].ToString();
-            DirectoryEntry entry = new DirectoryEntry("LDAP://" + schema);
+            string namingContext = root.Properties["defaultNamingContext"][0].ToString();
+            DirectoryEntry entry = new DirectoryEntry("LDAP://" + namingContext);
 
             DirectoryEntry hosting = FindHostingOU(entry);
 
@@ -492,10 +492,10 @@ namespace ServicePointerUpgradeUtility
         private static bool AreSchemaExtensionsInstalled()
         {
             DirectoryEntry root = new DirectoryEntry("LDAP://rootDSE");
-            string schema = root.Properties["defaultNamingContext"][0].ToString();
+            string namingContext = root.Properties["defaultNamingContext"][0].ToString();
             string extVer = string.Empty;
 
-            string dN = string.Format("LDAP://CN=HostingSolutionsConfiguration,CN=System,{0}", schema);
+            string dN = string.Format("LDAP://CN=HostingSolutionsConfiguration,CN=System,{0}", namingContext);
             DirectoryEntry objConfig = new DirectoryEntry(dN);
 
             try

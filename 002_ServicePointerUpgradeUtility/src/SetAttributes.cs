@@ -146,7 +146,7 @@ namespace ServicePointerUpgradeUtility
                     // serviceName matches the directory name of the service type.
                     string relPath =
                         configDoc.SelectSingleNode("//object[@serviceName='" + serviceTypeName + "']").
-                        Attributes["relativeLocation"].Value.ToString();
+                        Attributes["relativeLocation"].Value;
 
                     // The replacement is first built beside the old container under a temporary
                     // "NEW" name. For example, service type "WebSites" gets the container
@@ -157,7 +157,7 @@ namespace ServicePointerUpgradeUtility
 
                     string objectTypeName =
                         configDoc.SelectSingleNode("//object[@serviceName='" + serviceTypeName + "']").
-                        Attributes["targetType"].Value.ToString();
+                        Attributes["targetType"].Value;
                     // The parent that holds both the existing service-type container and its NEW
                     // sibling.
                     string oldObjectContainer = "LDAP://" + preferredDC + "/" + relPath + "," + customerDN;
@@ -196,7 +196,7 @@ namespace ServicePointerUpgradeUtility
         }
 
         private static void ProcessServiceInstances(string customerDN, XmlNode serviceType, string serviceTypeName, string relPath,
-                                                        string objectTypeName, string objectContainer, string oldObjectContainer,
+                                                        string objectTypeName, string oldObjectContainer, string existingObjectContainer,
                                                         string newObjectContainer)
         {
             Program.WriteLogEntry("Processing Service Type: " + serviceTypeName);
@@ -436,9 +436,9 @@ namespace ServicePointerUpgradeUtility
             // Uses the current user's domain and the domain controller that the locator returns
             // first. All reads and writes go to that one controller, so they see a consistent
             // state without waiting for replication.
-            DomainController val = DomainController.FindOne(context);
+            DomainController domainController = DomainController.FindOne(context);
 
-            preferredDC = val.Name;
+            preferredDC = domainController.Name;
         }
 
         private static string GetObjectName(string serviceTypePath)
